@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DiskCardGame;
-using RBG;
+using static DrataBex.RBG;
 
 namespace DrataBex
 {

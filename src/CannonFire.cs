@@ -1,6 +1,6 @@
 using BepInEx.Logging;
 using DiskCardGame;
-using RBG;
+using static DrataBex.RBG;
 using System;
 using System.Collections;
 using System.Collections.Generic;

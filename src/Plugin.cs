@@ -8,7 +8,6 @@ using InscryptionAPI.Encounters;
 using InscryptionAPI.Guid;
 using InscryptionAPI.Helpers;
 using InscryptionAPI.Saves;
-using Pixelplacement;
 using System;
 using System.Collections;
 using System.Collections.Generic;

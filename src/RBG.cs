@@ -9,7 +9,6 @@ using UnityEngine.Networking;
 using System.IO;
 using BepInEx;
 using DiskCardGame;
-using UnityEngine.Rendering;
 using static DiskCardGame.LeshyAnimationController;
 using static DiskCardGame.CardAppearanceBehaviour;
 using static DiskCardGame.StoryEvent;

@@ -1,0 +1,40 @@
+using System;
+using System.Collections;
+using System.IO;
+using BepInEx;
+using DiskCardGame;
+using DrataBex;
+using UnityEngine;
+using Xunit;
+
+// The tests share the game's singletons, registries and folders, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DrataBex.Tests
+{
+    /// <summary>Loads the plug-in once per test run into a new game folder, as the loader does.</summary>
+    public static class Game
+    {
+        public static readonly Plugin Plugin = Load();
+
+        private static Plugin Load()
+        {
+            Paths.GameRootPath = Path.Combine(Path.GetTempPath(), "dratabex-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Paths.GameRootPath);
+            return new GameObject("Plugin").AddComponent<Plugin>();
+        }
+
+        public static void Run(IEnumerator routine) => CustomCoroutine.Instance.StartCoroutine(routine);
+
+        /// <summary>What the routine printed, as a player would see it.</summary>
+        public static string Printed(Action action)
+        {
+            TextWriter console = Console.Out;
+            StringWriter output = new();
+            Console.SetOut(output);
+            try { action(); }
+            finally { Console.SetOut(console); }
+            return output.ToString();
+        }
+    }
+}
