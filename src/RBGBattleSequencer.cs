@@ -208,18 +208,18 @@ namespace DrataBex
     {
         public override Opponent.Type Type => Plugin.RBGForestBoss;
 
-        protected override BossSaveState GetSaveState() => InscryptionAPI.Saves.ModdedSaveManager.RunState.GetValueAsObject<DrataBex.BossSaveState>("norrivia.inscryption.rmg", "RBGForestBossSave");
+        protected override BossSaveState GetSaveState() => InscryptionAPI.Saves.ModdedSaveManager.RunState.GetValueAsObject<DrataBex.BossSaveState>(Plugin.GUID, "RBGForestBossSave");
     }
     public class RBGSwampBattleSequencer : RBGBattleSequencer
     {
         public override Opponent.Type Type => Plugin.RBGSwampBoss;
 
-        protected override BossSaveState GetSaveState() => InscryptionAPI.Saves.ModdedSaveManager.RunState.GetValueAsObject<DrataBex.BossSaveState>("norrivia.inscryption.rmg", "RBGSwampBossSave");
+        protected override BossSaveState GetSaveState() => InscryptionAPI.Saves.ModdedSaveManager.RunState.GetValueAsObject<DrataBex.BossSaveState>(Plugin.GUID, "RBGSwampBossSave");
     }
     public class RBGSnowBattleSequencer : RBGBattleSequencer
     {
         public override Opponent.Type Type => Plugin.RBGSnowBoss;
 
-        protected override BossSaveState GetSaveState() => InscryptionAPI.Saves.ModdedSaveManager.RunState.GetValueAsObject<DrataBex.BossSaveState>("norrivia.inscryption.rmg", "RBGSnowBossSave");
+        protected override BossSaveState GetSaveState() => InscryptionAPI.Saves.ModdedSaveManager.RunState.GetValueAsObject<DrataBex.BossSaveState>(Plugin.GUID, "RBGSnowBossSave");
     }
 }
