@@ -16,32 +16,28 @@ namespace DrataBex.Tests
     {
         private static readonly string[] regions = { "Forest", "Swamp", "Snow" };
 
-        private static BossSaveState Saved(string region) => ModdedSaveManager.RunState.GetValueAsObject<BossSaveState>(Plugin.GUID, $"RBG{region}BossSave");
-
         private static CardInfo Registered(BossSaveState boss, CardSaveState card) => CardLoader.GetCardByName($"rmg_{boss.textureSuffix}_{boss.randomGuid}_{card.internalName}");
 
         private static void SetChallenge(bool on)
         {
             Assert.NotNull(Game.Plugin);
-            AscensionSaveData.Data.activeChallenges.Remove(Plugin.RandomBossesChallenge);
-            if (on) AscensionSaveData.Data.activeChallenges.Add(Plugin.RandomBossesChallenge);
-            SaveFile.IsAscension = true;
+            Game.SetChallenge(on);
         }
 
         [Fact]
         public void NewRunWithTheChallengeGeneratesSavesAndRestoresThreeBosses()
         {
             SetChallenge(false);
-            string before = Saved("Forest")?.randomGuid;
+            string before = Game.Saved("Forest")?.randomGuid;
             AscensionMenuScreens.Instance.TransitionToGame(true);
-            Assert.Equal(before, Saved("Forest")?.randomGuid);
+            Assert.Equal(before, Game.Saved("Forest")?.randomGuid);
 
             SetChallenge(true);
             AscensionMenuScreens.Instance.TransitionToGame(true);
             JObject file = JObject.Parse(File.ReadAllText(Path.Combine(Paths.GameRootPath, "ModdedSaveFile.json")));
             foreach (string region in regions)
             {
-                BossSaveState boss = Saved(region);
+                BossSaveState boss = Game.Saved(region);
                 Assert.Equal(boss.randomGuid, file["values"][Plugin.GUID][$"RBG{region}BossSave"]["randomGuid"].ToString());
                 Assert.Equal(region.ToLowerInvariant(), boss.textureSuffix);
                 Assert.True(File.Exists(Path.Combine(Paths.GameRootPath, $"bossmask_{boss.textureSuffix}.png")));
@@ -60,7 +56,7 @@ namespace DrataBex.Tests
             }
 
             // Continuing the run in another process: its saved cards are not loaded yet and take their portraits from disk.
-            BossSaveState forest = Saved("Forest");
+            BossSaveState forest = Game.Saved("Forest");
             forest.randomGuid = Guid.NewGuid().ToString();
             forest.cards.ForEach(c => c.randomGuid = Guid.NewGuid().ToString());
             ModdedSaveManager.RunState.SetValueAsObject(Plugin.GUID, "RBGForestBossSave", forest);

@@ -4,6 +4,7 @@ using System.IO;
 using BepInEx;
 using DiskCardGame;
 using DrataBex;
+using InscryptionAPI.Saves;
 using UnityEngine;
 using Xunit;
 
@@ -22,6 +23,15 @@ namespace DrataBex.Tests
             Paths.GameRootPath = Path.Combine(Path.GetTempPath(), "dratabex-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Paths.GameRootPath);
             return new GameObject("Plugin").AddComponent<Plugin>();
+        }
+
+        public static BossSaveState Saved(string region) => ModdedSaveManager.RunState.GetValueAsObject<BossSaveState>(Plugin.GUID, $"RBG{region}BossSave");
+
+        public static void SetChallenge(bool on)
+        {
+            AscensionSaveData.Data.activeChallenges.Remove(Plugin.RandomBossesChallenge);
+            if (on) AscensionSaveData.Data.activeChallenges.Add(Plugin.RandomBossesChallenge);
+            SaveFile.IsAscension = true;
         }
 
         public static void Run(IEnumerator routine) => CustomCoroutine.Instance.StartCoroutine(routine);
