@@ -14,7 +14,6 @@ namespace DrataBex.Tests
         /// <summary>Saves the forest boss with the given ability and dialogue, sets the board, and starts its battle from the map's boss node.</summary>
         private static RBGBossOpponent StartBattle(RBG.AbilityType ability, string[] playerCards, string[] opponentCards = null, string introduction = null)
         {
-            Assert.NotNull(Game.Plugin);
             Game.SetChallenge(true);
             if (Game.Saved("Forest") == null) AscensionMenuScreens.Instance.TransitionToGame(true);
             BossSaveState boss = Game.Saved("Forest");

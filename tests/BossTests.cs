@@ -18,21 +18,15 @@ namespace DrataBex.Tests
 
         private static CardInfo Registered(BossSaveState boss, CardSaveState card) => CardLoader.GetCardByName($"rmg_{boss.textureSuffix}_{boss.randomGuid}_{card.internalName}");
 
-        private static void SetChallenge(bool on)
-        {
-            Assert.NotNull(Game.Plugin);
-            Game.SetChallenge(on);
-        }
-
         [Fact]
         public void NewRunWithTheChallengeGeneratesSavesAndRestoresThreeBosses()
         {
-            SetChallenge(false);
+            Game.SetChallenge(false);
             string before = Game.Saved("Forest")?.randomGuid;
             AscensionMenuScreens.Instance.TransitionToGame(true);
             Assert.Equal(before, Game.Saved("Forest")?.randomGuid);
 
-            SetChallenge(true);
+            Game.SetChallenge(true);
             AscensionMenuScreens.Instance.TransitionToGame(true);
             JObject file = JObject.Parse(File.ReadAllText(Path.Combine(Paths.GameRootPath, "ModdedSaveFile.json")));
             foreach (string region in regions)
@@ -67,8 +61,8 @@ namespace DrataBex.Tests
         [Fact]
         public void BossNodesBecomeTheRegionsGeneratedBossOnlyWithTheChallenge()
         {
+            Game.SetChallenge(true);
             Opponent.Type[] bosses = { Plugin.RBGForestBoss, Plugin.RBGSwampBoss, Plugin.RBGSnowBoss };
-            SetChallenge(true);
             Assert.IsNotType<BossBattleNodeData>(MapGenerator.CreateNode(0, 5));
             for (int tier = 0; tier < 3; tier++)
             {
@@ -77,7 +71,7 @@ namespace DrataBex.Tests
                 Assert.Equal(bosses[tier], node.bossType);
                 Assert.Equal($"{Plugin.GUID}_RBG{regions[tier]}BattleSequencer", node.specialBattleId);
             }
-            SetChallenge(false);
+            Game.SetChallenge(false);
             BossBattleNodeData original = (BossBattleNodeData)MapGenerator.CreateNode(4, 5);
             Assert.Equal(Opponent.Type.TrapperTraderBoss, original.bossType);
             RunState.Run.regionTier = 0;
@@ -115,8 +109,9 @@ namespace DrataBex.Tests
                     Assert.InRange(card.bloodCost, 1, 3);
                     Assert.InRange(card.abilities.Count, 0, 3);
                     Assert.True(card.attack >= 1 && card.health >= 1);
-                    int spent = card.attack * 2 + card.health + card.abilities.Sum(a => AbilitiesUtil.GetInfo(a).GetActualStatPoints());
-                    Assert.InRange(spent - (card.bloodCost * 3 + 4), 0, card.abilities.Contains(Ability.Submerge) ? 1 : 0);
+                    // A waterborne card keeps to at most 2 extra health, whatever is left of its budget.
+                    if (card.abilities.Contains(Ability.Submerge)) Assert.InRange(card.health, 1, 3);
+                    else Assert.Equal(card.bloodCost * 3 + 4, card.attack * 2 + card.health + card.abilities.Sum(a => AbilitiesUtil.GetInfo(a).GetActualStatPoints()));
                 }
         }
 

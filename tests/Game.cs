@@ -29,6 +29,7 @@ namespace DrataBex.Tests
 
         public static void SetChallenge(bool on)
         {
+            Assert.NotNull(Plugin);
             AscensionSaveData.Data.activeChallenges.Remove(Plugin.RandomBossesChallenge);
             if (on) AscensionSaveData.Data.activeChallenges.Add(Plugin.RandomBossesChallenge);
             SaveFile.IsAscension = true;
