@@ -102,7 +102,7 @@ namespace DiskCardGame
         /// <summary>Two points an attack, one a health point, and each sigil's power level.</summary>
         public int PowerLevel => Attack * 2 + Health + Abilities.Sum(a => AbilitiesUtil.GetInfo(a)?.powerLevel ?? 0);
 
-        internal CardInfo Copy() => new()
+        internal override Object Copy() => new CardInfo()
         {
             name = name, displayedName = displayedName, description = description, baseAttack = baseAttack, baseHealth = baseHealth,
             bloodCost = bloodCost, bonesCost = bonesCost, energyCost = energyCost, abilities = new(abilities), tribes = new(tribes),
@@ -128,6 +128,6 @@ namespace DiskCardGame
         };
 
         /// <summary>A copy of the card, or null when no card has the name.</summary>
-        public static CardInfo GetCardByName(string name) => allCards.Find(c => c.name == name)?.Copy();
+        public static CardInfo GetCardByName(string name) => (CardInfo)allCards.Find(c => c.name == name)?.Copy();
     }
 }

@@ -108,9 +108,8 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture;
-        public Rect rect;
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new() { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new() { texture = texture };
     }
 
     public class Material : Object { }
