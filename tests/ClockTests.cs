@@ -46,14 +46,12 @@ namespace DrataBex.Tests
             }
             Assert.Equal(256, Png(Path.Combine(folder, "icon.png")).width);
             Texture2D pack = Png(Path.Combine(folder, prefix + "_pack.png"));
-            Texture2D template = TextureHelperImage("default.png");
+            Texture2D template = InscryptionAPI.Helpers.TextureHelper.GetImageAsTexture("default.png", typeof(Plugin).Assembly);
             Assert.Equal((template.width, template.height), (pack.width, pack.height));
             Assert.NotEqual(template.GetPixel(1, 9), pack.GetPixel(1, 9));
             Assert.Equal(template.GetPixel(0, 8), pack.GetPixel(0, 8));
             Assert.True(File.Exists(Path.Combine(folder, "README.md")));
         }
-
-        private static Texture2D TextureHelperImage(string name) => InscryptionAPI.Helpers.TextureHelper.GetImageAsTexture(name, typeof(Plugin).Assembly);
 
         [Fact]
         public void TXTParseReadsNameStatsCostsAndSigilsAndNumbersARepeatedName()

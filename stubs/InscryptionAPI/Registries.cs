@@ -84,12 +84,14 @@ namespace InscryptionAPI.Ascension
                 title = title,
                 description = description,
                 pointValue = pointValue,
-                iconSprite = Sprite.Create(iconTexture, new Rect(0f, 0f, iconTexture.width, iconTexture.height), new Vector2(0.5f, 0.5f)),
-                activatedSprite = Sprite.Create(activatedTexture, new Rect(0f, 0f, activatedTexture.width, activatedTexture.height), new Vector2(0.5f, 0.5f)),
+                iconSprite = Whole(iconTexture),
+                activatedSprite = Whole(activatedTexture),
             };
             FullChallenge challenge = new() { Challenge = info, UnlockLevel = unlockLevel };
             AllChallenges.Add(challenge);
             return challenge;
         }
+
+        private static Sprite Whole(Texture2D texture) => Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
     }
 }
