@@ -45,7 +45,13 @@ switch (args.Length > 1 ? args[1] : "")
         PrintBossCards();
         return 0;
     case "battle":
-        Battle(Array.IndexOf(regions, args.Length > 2 ? args[2] : "forest"));
+        int region = Array.IndexOf(regions, args.Length > 2 ? args[2] : "forest");
+        if (region < 0)
+        {
+            Console.WriteLine("unknown region: " + args[2]);
+            return 1;
+        }
+        Battle(region);
         return 0;
     default:
         Console.WriteLine("unknown command: " + args[1]);
@@ -55,18 +61,16 @@ switch (args.Length > 1 ? args[1] : "")
 void Clock(int[] hands)
 {
     Console.WriteLine($"== Cuckoo clock, hands at {string.Join(", ", hands)} ==");
-    DateTime start = DateTime.UtcNow.AddSeconds(-1);
+    Dictionary<string, DateTime> before = WriteTimes();
     new CuckooClock { handPositions = hands }.TrySolvePuzzles();
-    string[] built = Directory.Exists(Paths.PluginPath)
-        ? Directory.GetDirectories(Paths.PluginPath).Where(d => Directory.GetFiles(d, "*", SearchOption.AllDirectories).Any(f => File.GetLastWriteTimeUtc(f) >= start)).ToArray()
-        : new string[0];
-    if (built.Length == 0) Console.WriteLine("No mod was built.");
-    foreach (string folder in built)
+    string[] written = WriteTimes().Where(f => !before.TryGetValue(f.Key, out DateTime time) || time != f.Value).Select(f => f.Key).OrderBy(f => f).ToArray();
+    if (written.Length == 0) Console.WriteLine("No mod was built.");
+    foreach (IGrouping<string, string> folder in written.GroupBy(f => Path.Combine(Paths.PluginPath, Path.GetRelativePath(Paths.PluginPath, f).Split(Path.DirectorySeparatorChar)[0])))
     {
-        Console.WriteLine("Mod folder: " + folder);
-        foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories).OrderBy(f => f))
-            Console.WriteLine($"  {Path.GetRelativePath(folder, file)} ({new FileInfo(file).Length} bytes)");
-        foreach (string file in Directory.GetFiles(Path.Combine(folder, "Cards")))
+        Console.WriteLine("Mod folder: " + folder.Key);
+        foreach (string file in folder)
+            Console.WriteLine($"  {Path.GetRelativePath(folder.Key, file)} ({new FileInfo(file).Length} bytes)");
+        foreach (string file in folder.Where(f => Path.GetDirectoryName(f) == Path.Combine(folder.Key, "Cards")))
         {
             JObject json = JObject.Parse(File.ReadAllText(file));
             CardInfo card = CardLoader.GetCardByName(json["modPrefix"] + "_" + json["name"]);
@@ -74,6 +78,10 @@ void Clock(int[] hands)
         }
     }
 }
+
+Dictionary<string, DateTime> WriteTimes() => Directory.Exists(Paths.PluginPath)
+    ? Directory.GetFiles(Paths.PluginPath, "*", SearchOption.AllDirectories).ToDictionary(f => f, File.GetLastWriteTimeUtc)
+    : new();
 
 void NewRun()
 {
