@@ -42,7 +42,7 @@ namespace DrataBex
         /// <summary>
         /// Example: attack 2, health 3, one ability of power 4 gives 2*2+3+4 = 11.
         /// </summary>
-        public int Power => attack * 2 + health + abilities.ConvertAll(x => AbilitiesUtil.GetInfo(x)?.powerLevel ?? 0).Sum();
+        public int Power => attack * 2 + health + (abilities?.ConvertAll(x => AbilitiesUtil.GetInfo(x)?.powerLevel ?? 0).Sum() ?? 0);
         public void Load(BossSaveState boss, Texture2D tex = null)
         {
             // Repeat loads only retry the portrait on the card already created.

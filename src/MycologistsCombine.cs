@@ -55,8 +55,7 @@ namespace DrataBex
                 opponentAbilities.AddRange(s.Card.Info.Abilities);
                 opponentCardsForCombine++;
                 yield return new WaitForSeconds(0.75f);
-                // This destroys the card component, not its GameObject.
-                UnityEngine.Object.Destroy(s.Card);
+                UnityEngine.Object.Destroy(s.Card.gameObject);
             }
 
             // With no enemy cards, no enemy Amalgam is created.
@@ -85,7 +84,7 @@ namespace DrataBex
                 playerAbilities.AddRange(s.Card.Info.Abilities);
                 playerCardsForCombine++;
                 yield return new WaitForSeconds(0.75f);
-                UnityEngine.Object.Destroy(s.Card);
+                UnityEngine.Object.Destroy(s.Card.gameObject);
             }
 
             if (playerCardsForCombine > 0)

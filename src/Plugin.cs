@@ -196,6 +196,8 @@ namespace DrataBex
             foreach (char c in name.value) if (acceptablecharacters.Contains(c.ToString().ToLowerInvariant())) newname += c;
             // Removes one level of doubled underscores; "___" still leaves "__".
             name.value = newname.Replace("__", "_");
+            // A blank or fully stripped name falls back to "Mod", so the files still get a folder.
+            if (name.value.Length == 0) name.value = "Mod";
             string dummyname = name;
             // The prefix is the lower-case name with separators removed, e.g. "Cool_Cards" gives
             // "coolcards". It names every generated file and the modPrefix inside them.
@@ -216,8 +218,9 @@ namespace DrataBex
 
             foreach (TXTParseInfo info in txt)
             {
-                // Lines that failed to parse come back null and produce no files.
-                if (info == null) continue;
+                // Lines that failed to parse come back null, and cards whose art download failed
+                // have no texture; neither produces files.
+                if (info == null || info.texture == null) continue;
                 // Registers the card with the game at once as well as writing its JSON.
                 info.ToCard();
                 result.Add("Cards/" + prefix + "_" + info.internalName + ".jldr2", Encoding.UTF8.GetBytes(info.ToJLDR2()));
@@ -228,7 +231,7 @@ namespace DrataBex
             StandardApiResponse resp = RBG.TryCallAPI(api, "text2img", new { text = name.value });
             // "%PREFIX_pack.png" in the template becomes the same pack image file name that is
             // added below.
-            result.Add(prefix + "_pack.jlpk", Encoding.UTF8.GetBytes(JLPKSample.Replace("%NAME", name.value.Replace("_", " ")).Replace("%DESCRIPTION", description).Replace("%PREFIX", prefix)));
+            result.Add(prefix + "_pack.jlpk", Encoding.UTF8.GetBytes(JLPKSample.Replace("%NAME", name.value.Replace("_", " ")).Replace("%DESCRIPTION", description.Replace("\\", "\\\\").Replace("\"", "\\\"")).Replace("%PREFIX", prefix)));
             UnityWebRequest www = UnityWebRequestTexture.GetTexture(resp.output_url);
             bool iscompleted = false;
             // The icon and pack image are added only on success; on an HTTP or network error the
@@ -273,7 +276,7 @@ namespace DrataBex
             // The leading ",\n" continues the JSON array after its fixed first dependency; every
             // entry except the last gets a trailing comma, and an empty list adds nothing. IndexOf
             // means a repeated entry is matched at its first position.
-            return Encoding.UTF8.GetBytes(ManifestSample.Replace("%NAME", name).Replace("%WEBSITE", website).Replace("%DESCRIPTION", description).Replace("%DEPENDENCIES", (dependencies.Count > 0 ? ",\n" : "") + string.Join("\n", dependencies.ConvertAll(x => "        \"" + x + "\"" + (dependencies.IndexOf(x) < dependencies.Count - 1 ? "," : "")))));
+            return Encoding.UTF8.GetBytes(ManifestSample.Replace("%NAME", name).Replace("%WEBSITE", website).Replace("%DESCRIPTION", description.Replace("\\", "\\\\").Replace("\"", "\\\"")).Replace("%DEPENDENCIES", (dependencies.Count > 0 ? ",\n" : "") + string.Join("\n", dependencies.ConvertAll(x => "        \"" + x + "\"" + (dependencies.IndexOf(x) < dependencies.Count - 1 ? "," : "")))));
         }
 
         public static string GenerateName(List<string> examplenames)
@@ -326,7 +329,7 @@ namespace DrataBex
 
             public string ToJLDR2()
             {
-                return JLDR2Sample.Replace("%PREFIX", prefix).Replace("%INTERNALNAME", internalName).Replace("%ABILITY", (abilities.Count > 0 ? "\n" : "") + string.Join("\n", abilities.ConvertAll(x => "\t \t \"" + x + "\"" + (abilities.IndexOf(x) < abilities.Count - 1 ? "," : "")))+ (abilities.Count > 0 ? "\n" : "")).Replace("%ATTACK", attack.ToString()).Replace("%HEALTH", health.ToString()).Replace("%BLOOD", bloodCost.ToString()).Replace("%BONES", boneCost.ToString()).Replace("%ENERGY", energyCost.ToString()).Replace("%TEXTURE", prefix + "_" + internalName + ".png").Replace("%NAME", name).Replace("%DESCRIPTION", description);
+                return JLDR2Sample.Replace("%PREFIX", prefix).Replace("%INTERNALNAME", internalName).Replace("%ABILITY", (abilities.Count > 0 ? "\n" : "") + string.Join("\n", abilities.ConvertAll(x => "\t \t \"" + x + "\"" + (abilities.IndexOf(x) < abilities.Count - 1 ? "," : "")))+ (abilities.Count > 0 ? "\n" : "")).Replace("%ATTACK", attack.ToString()).Replace("%HEALTH", health.ToString()).Replace("%BLOOD", bloodCost.ToString()).Replace("%BONES", boneCost.ToString()).Replace("%ENERGY", energyCost.ToString()).Replace("%TEXTURE", prefix + "_" + internalName + ".png").Replace("%NAME", name.Replace("\\", "\\\\").Replace("\"", "\\\"")).Replace("%DESCRIPTION", description.Replace("\\", "\\\\").Replace("\"", "\\\""));
             }
 
             public CardInfo ToCard()
@@ -350,7 +353,7 @@ namespace DrataBex
                 int energy = 0;
                 // Strips characters that are not allowed in file names, because the internal name
                 // becomes part of the card and artwork file names.
-                string iname = name.Replace(" ", "").Replace("*", "").Replace("-", "").Replace(":", "").Replace("?", "").Replace("/", "").Replace("\\", "").Replace("\"", "").Replace("<", "").Replace("|", "");
+                string iname = name.Replace(" ", "").Replace("*", "").Replace("-", "").Replace(":", "").Replace("?", "").Replace("/", "").Replace("\\", "").Replace("\"", "").Replace("<", "").Replace(">", "").Replace("|", "");
                 string iname2 = iname;
                 // Duplicate names get a number on the end, e.g. "Wolf", "Wolf1", "Wolf2", so no
                 // two card files collide.
@@ -482,14 +485,16 @@ namespace DrataBex
 
         public static Texture2D Resize(Texture2D texture2D, int targetX, int targetY)
         {
-            // Scales by drawing into a render texture and reading it back; this leaves that render
-            // texture set as the active one.
+            // Scales by drawing into a render texture and reading it back, then clears the active
+            // render texture and destroys this one.
             RenderTexture rt = new RenderTexture(targetX, targetY, 24);
             RenderTexture.active = rt;
             Graphics.Blit(texture2D, rt);
             Texture2D result = new Texture2D(targetX, targetY);
             result.ReadPixels(new Rect(0, 0, targetX, targetY), 0, 0);
             result.Apply();
+            RenderTexture.active = null;
+            UnityEngine.Object.Destroy(rt);
             return result;
         }
         public enum Cost

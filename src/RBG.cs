@@ -240,7 +240,7 @@ namespace DrataBex
                 string name = x.Trim();
                 // The internal name becomes a PNG file name, so characters that are invalid in
                 // paths are stripped.
-                var baseInternalName = name.Replace(" ", "").Replace("*", "").Replace("-", "").Replace(":", "").Replace("?", "").Replace("/", "").Replace(@"\", "").Replace(@"""", "").Replace("<", "").Replace("|", "").Replace(".", "");
+                var baseInternalName = name.Replace(" ", "").Replace("*", "").Replace("-", "").Replace(":", "").Replace("?", "").Replace("/", "").Replace(@"\", "").Replace(@"""", "").Replace("<", "").Replace(">", "").Replace("|", "").Replace(".", "");
                 var internalName = baseInternalName;
                 int d = 0;
                 // Repeated names get numeric suffixes, so "Wolf", "Wolf" become "Wolf", "Wolf1",
@@ -519,7 +519,7 @@ namespace DrataBex
         /// </summary>
         public static void RequestImage(string txt, Action<Texture2D> onRequestComplete)
         {
-            var r = Plugin.api.callStandardApi("text2img", new
+            var r = Plugin.api.TryCallAPI("text2img", new
             {
                 text = txt
             });

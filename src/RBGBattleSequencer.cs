@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using DiskCardGame;
 using UnityEngine;
 
@@ -94,7 +95,8 @@ namespace DrataBex
             yield return new WaitForSeconds(0.5f);
             ViewManager.Instance.SwitchToView(View.Default, false, false);
             yield return new WaitForSeconds(1.25f);
-            List<string> overallLines = SaveState.introduction.Replace("...", "@").Split(new char[]{ '.', '@', '?', '!' }).Select(x => x.Replace("@", "...") + ".").ToList();
+            // Sentences keep their ending ("...", ".", "?" or "!"); one without an ending gets a full stop.
+            List<string> overallLines = Regex.Matches(SaveState.introduction, @"\s*[^.?!\s][^.?!]*(\.\.\.|[.?!])?").Select(x => x.Groups[1].Success ? x.Value : x.Value + ".").ToList();
             // Case-insensitive search for the first line naming the boss; -1 when no line does.
             int firstMentionLine = overallLines.FindIndex(x => x.ToLowerInvariant().Contains(SaveState.name.ToLowerInvariant()));
             // Lines before the name is spoken are shown before the mask goes on; when the name is

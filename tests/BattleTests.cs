@@ -79,10 +79,11 @@ namespace DrataBex.Tests
         [Fact]
         public void TheIntroShowsTheLinesBeforeTheBossIsNamedBeforeTheMaskGoesOn()
         {
-            string output = Game.Printed(() => StartBattle(RBG.AbilityType.CannonFire, new string[0], introduction: "A mist fell. A figure stood there! It was NAME. You shiver"));
+            string output = Game.Printed(() => StartBattle(RBG.AbilityType.CannonFire, new string[0], introduction: "A mist fell... Who stood there? It was NAME! You shiver."));
             int mask = output.IndexOf("put_on_mask");
-            Assert.True(output.IndexOf("A figure stood there.") < mask && mask < output.IndexOf($"It was {Game.Saved("Forest").name.ToUpperInvariant()}."));
-            Assert.True(output.IndexOf("You shiver.") > mask);
+            Assert.True(output.IndexOf("A mist fell...") < output.IndexOf("Who stood there?") && output.IndexOf("Who stood there?") < mask);
+            Assert.True(mask < output.IndexOf($"It was {Game.Saved("Forest").name.ToUpperInvariant()}!") && mask < output.IndexOf("You shiver."));
+            Assert.DoesNotContain("[Says] .", output);
 
             output = Game.Printed(() => StartBattle(RBG.AbilityType.CannonFire, new string[0], introduction: "Nobody is named. Still nobody"));
             mask = output.IndexOf("put_on_mask");

@@ -56,6 +56,10 @@ namespace DrataBex.Tests
             ModdedSaveManager.RunState.SetValueAsObject(Plugin.GUID, "RBGForestBossSave", forest);
             AscensionMenuScreens.Instance.TransitionToGame(false);
             Assert.All(forest.cards, c => Assert.Equal(94, Registered(forest, c).portraitTex.height));
+
+            // Without art the bosses are still generated and saved.
+            Game.Offline(() => AscensionMenuScreens.Instance.TransitionToGame(true));
+            Assert.NotEqual(forest.randomGuid, Game.Saved("Forest").randomGuid);
         }
 
         [Fact]

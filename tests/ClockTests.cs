@@ -51,6 +51,12 @@ namespace DrataBex.Tests
             Assert.NotEqual(template.GetPixel(1, 9), pack.GetPixel(1, 9));
             Assert.Equal(template.GetPixel(0, 8), pack.GetPixel(0, 8));
             Assert.True(File.Exists(Path.Combine(folder, "README.md")));
+
+            // Without art the cards are left out, and the rest of the mod is still written.
+            Directory.Delete(Paths.PluginPath, true);
+            Game.Offline(() => new CuckooClock { handPositions = new[] { 2, 5, 1 } }.TrySolvePuzzles());
+            folder = Directory.GetDirectories(Paths.PluginPath).Single();
+            Assert.Equal(new[] { "README.md", "manifest.json" }, Directory.GetFileSystemEntries(folder).Select(Path.GetFileName).Where(f => !f.EndsWith(".jlpk")).Order(System.StringComparer.Ordinal));
         }
 
         [Fact]

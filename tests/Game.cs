@@ -35,6 +35,16 @@ namespace DrataBex.Tests
             SaveFile.IsAscension = true;
         }
 
+        /// <summary>Runs the action while the image service is out of reach: its stand-in can't write its images.</summary>
+        public static void Offline(Action action)
+        {
+            string temp = Environment.GetEnvironmentVariable("TMPDIR"), blocked = Path.Combine(Paths.GameRootPath, "offline");
+            File.WriteAllText(blocked, "");
+            Environment.SetEnvironmentVariable("TMPDIR", blocked);
+            try { action(); }
+            finally { Environment.SetEnvironmentVariable("TMPDIR", temp); }
+        }
+
         public static void Run(IEnumerator routine) => CustomCoroutine.Instance.StartCoroutine(routine);
 
         /// <summary>What the routine printed, as a player would see it.</summary>

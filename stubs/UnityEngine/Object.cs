@@ -13,10 +13,14 @@ namespace UnityEngine
         public string name;
         private bool destroyed;
 
-        /// <summary>Marks the object destroyed at once (the engine waits t seconds); it then compares equal to null.</summary>
+        /// <summary>
+        /// Marks the object destroyed at once (the engine waits t seconds), with the components of a game object;
+        /// it then compares equal to null.
+        /// </summary>
         public static void Destroy(Object obj, float t = 0f)
         {
             if (obj is not null) obj.destroyed = true;
+            if (obj is GameObject go) go.components.ForEach(c => c.destroyed = true);
         }
 
         public static T Instantiate<T>(T original) where T : Object => (T)original.Copy();
@@ -38,7 +42,7 @@ namespace UnityEngine
     public class GameObject : Object
     {
         public readonly Transform transform;
-        private readonly List<Component> components = new();
+        internal readonly List<Component> components = new();
 
         public GameObject(string name = "GameObject")
         {
