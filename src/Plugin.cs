@@ -231,7 +231,7 @@ namespace DrataBex
             StandardApiResponse resp = RBG.TryCallAPI(api, "text2img", new { text = name.value });
             // "%PREFIX_pack.png" in the template becomes the same pack image file name that is
             // added below.
-            result.Add(prefix + "_pack.jlpk", Encoding.UTF8.GetBytes(JLPKSample.Replace("%NAME", name.value.Replace("_", " ")).Replace("%DESCRIPTION", description.Replace("\\", "\\\\").Replace("\"", "\\\"")).Replace("%PREFIX", prefix)));
+            result.Add(prefix + "_pack.jlpk", Encoding.UTF8.GetBytes(JLPKSample.Replace("%NAME", name.value.Replace("_", " ")).Replace("%DESCRIPTION", EscapeJson(description)).Replace("%PREFIX", prefix)));
             UnityWebRequest www = UnityWebRequestTexture.GetTexture(resp.output_url);
             bool iscompleted = false;
             // The icon and pack image are added only on success; on an HTTP or network error the
@@ -276,8 +276,11 @@ namespace DrataBex
             // The leading ",\n" continues the JSON array after its fixed first dependency; every
             // entry except the last gets a trailing comma, and an empty list adds nothing. IndexOf
             // means a repeated entry is matched at its first position.
-            return Encoding.UTF8.GetBytes(ManifestSample.Replace("%NAME", name).Replace("%WEBSITE", website).Replace("%DESCRIPTION", description.Replace("\\", "\\\\").Replace("\"", "\\\"")).Replace("%DEPENDENCIES", (dependencies.Count > 0 ? ",\n" : "") + string.Join("\n", dependencies.ConvertAll(x => "        \"" + x + "\"" + (dependencies.IndexOf(x) < dependencies.Count - 1 ? "," : "")))));
+            return Encoding.UTF8.GetBytes(ManifestSample.Replace("%NAME", name).Replace("%WEBSITE", website).Replace("%DESCRIPTION", EscapeJson(description)).Replace("%DEPENDENCIES", (dependencies.Count > 0 ? ",\n" : "") + string.Join("\n", dependencies.ConvertAll(x => "        \"" + x + "\"" + (dependencies.IndexOf(x) < dependencies.Count - 1 ? "," : "")))));
         }
+
+        /// <summary>Escapes backslashes and quote marks so the text can stand inside a JSON string.</summary>
+        private static string EscapeJson(string text) => text.Replace("\\", "\\\\").Replace("\"", "\\\"");
 
         public static string GenerateName(List<string> examplenames)
         {
@@ -329,7 +332,7 @@ namespace DrataBex
 
             public string ToJLDR2()
             {
-                return JLDR2Sample.Replace("%PREFIX", prefix).Replace("%INTERNALNAME", internalName).Replace("%ABILITY", (abilities.Count > 0 ? "\n" : "") + string.Join("\n", abilities.ConvertAll(x => "\t \t \"" + x + "\"" + (abilities.IndexOf(x) < abilities.Count - 1 ? "," : "")))+ (abilities.Count > 0 ? "\n" : "")).Replace("%ATTACK", attack.ToString()).Replace("%HEALTH", health.ToString()).Replace("%BLOOD", bloodCost.ToString()).Replace("%BONES", boneCost.ToString()).Replace("%ENERGY", energyCost.ToString()).Replace("%TEXTURE", prefix + "_" + internalName + ".png").Replace("%NAME", name.Replace("\\", "\\\\").Replace("\"", "\\\"")).Replace("%DESCRIPTION", description.Replace("\\", "\\\\").Replace("\"", "\\\""));
+                return JLDR2Sample.Replace("%PREFIX", prefix).Replace("%INTERNALNAME", internalName).Replace("%ABILITY", (abilities.Count > 0 ? "\n" : "") + string.Join("\n", abilities.ConvertAll(x => "\t \t \"" + x + "\"" + (abilities.IndexOf(x) < abilities.Count - 1 ? "," : "")))+ (abilities.Count > 0 ? "\n" : "")).Replace("%ATTACK", attack.ToString()).Replace("%HEALTH", health.ToString()).Replace("%BLOOD", bloodCost.ToString()).Replace("%BONES", boneCost.ToString()).Replace("%ENERGY", energyCost.ToString()).Replace("%TEXTURE", prefix + "_" + internalName + ".png").Replace("%NAME", EscapeJson(name)).Replace("%DESCRIPTION", EscapeJson(description));
             }
 
             public CardInfo ToCard()
