@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DS = DiskCardGame;
-using d = DeepAI;
+using DeepAI;
 using UnityEngine;
 using UnityEngine.Networking;
 using System.IO;
@@ -87,14 +87,14 @@ namespace DrataBex
         /// exception all yield the same fixed response, so the text-parsing chains always have an
         /// output to split.
         /// </summary>
-        public static d.StandardApiResponse TryCallAPI(this d.DeepAI_API self, string model, object inputs)
+        public static StandardApiResponse TryCallAPI(this DeepAI_API self, string model, object inputs)
         {
             try
             {
                 var r = self?.callStandardApi(model, inputs);
                 if (r == null)
                 {
-                    r = new d.StandardApiResponse();
+                    r = new StandardApiResponse();
                     r.job_id = 0;
                     r.output = "P03 is disappointed.";
                     r.output_url = "https://static.wikia.nocookie.net/inscryption/images/c/c0/P-03.jpg/revision/latest?cb=20220115234013";
@@ -103,7 +103,7 @@ namespace DrataBex
             }
             catch
             {
-                return new d.StandardApiResponse()
+                return new StandardApiResponse()
                 {
                     job_id = 0,
                     output = "P03 is disappointed.",
@@ -129,7 +129,7 @@ namespace DrataBex
             bss.ability = (AbilityType)UnityEngine.Random.Range(0, (int)AbilityType.NUM_ABILITIES);
             // The +1 makes Insect reachable, because the int overload of Random.Range excludes its
             // maximum; any tribe from Bird to Insect can be chosen.
-            bss.dominantTribe = (Tribe)(int)UnityEngine.Random.Range((int)Tribe.Bird, (int)Tribe.Insect + 1);
+            bss.dominantTribe = (Tribe)UnityEngine.Random.Range((int)Tribe.Bird, (int)Tribe.Insect + 1);
             // The service echoes the six-line prompt, so Skip(6) takes the first generated line as
             // the name. An empty reply, or the fixed reply from TryCallAPI, leaves no seventh
             // line, and the name falls back to "The Unknown".
@@ -137,7 +137,7 @@ namespace DrataBex
             {
                 text = "The Prospector\nThe Angler\nThe Trapper\nThe Woodcarver\nThe Trader\nThe Mycologists\n",
             }).output).Split('\n').Skip(6).FirstOrDefault() ?? "The Unknown";
-            var prompt1P1 = String.Join("\n\n", new string[]
+            var introPrompt = String.Join("\n\n", new string[]
             {
                 "The Prospector\nThe trees seemed to close in around you as a chill mist descended. In the distance you could hear the clinking of metal on stone. A hobbled figure stood in your path. Heeeeeeee-haaw! 'Twas The Prospector!",
                 "The Angler\nA foul smell invaded your nostrils and caused your throat to seize. A hulking man sat by a brackish pond with his feet submerged in the dark water. He pulled a hook from a pile of rotting fish and rose to his feet. I am The Angler. Go fish.",
@@ -148,11 +148,11 @@ namespace DrataBex
             // output.
             bss.introduction = Plugin.api.TryCallAPI("text-generator", new
             {
-                text = prompt1P1 + "\n\n" + bss.name + "\n",
-            }).output?.ToString()?.Split('\n')?.Skip(prompt1P1.Split('\n').Length + 3)?.FirstOrDefault()?.NullIfEmpty()
+                text = introPrompt + "\n\n" + bss.name + "\n",
+            }).output?.ToString()?.Split('\n')?.Skip(introPrompt.Split('\n').Length + 3)?.FirstOrDefault()?.NullIfEmpty()
                     ?? $"At the end of your road, just before reaching a new region, you noticed a figure standing in your path. When you looked at it, you immediately recognized who it was. It was the {bss.name}";
 
-            var prompt1P2 = String.Join("\n\n", new string[]
+            var defeatPrompt = String.Join("\n\n", new string[]
             {
                 "The Prospector\nMore gold for me!",
                 "The Angler\nHuh... Go fish.",
@@ -160,11 +160,11 @@ namespace DrataBex
             });
             bss.defeatPlayerDialogue = Plugin.api.TryCallAPI("text-generator", new
             {
-                text = prompt1P2+ "\n\n" + bss.name + "\n",
-            }).output?.ToString()?.Split('\n')?.Skip(prompt1P2.Split('\n').Length + 3)?.FirstOrDefault()?.NullIfEmpty()
+                text = defeatPrompt+ "\n\n" + bss.name + "\n",
+            }).output?.ToString()?.Split('\n')?.Skip(defeatPrompt.Split('\n').Length + 3)?.FirstOrDefault()?.NullIfEmpty()
                     ?? $"Better luck next time...";
 
-            var prompt2P1 = String.Join("\n\n", new string[]
+            var phase2Prompt = String.Join("\n\n", new string[]
             {
                 "The Prospector\nTHAR'S GOLD IN THEM CARDS!",
                 "The Angler\nGo fish.",
@@ -172,11 +172,11 @@ namespace DrataBex
             });
             bss.phase2Dialogue = Plugin.api.TryCallAPI("text-generator", new
             {
-                text = prompt2P1 + "\n\n" + bss.name + "\n",
-            }).output?.ToString()?.Split('\n')?.Skip(prompt2P1.Split('\n').Length + 3)?.FirstOrDefault()?.NullIfEmpty()
+                text = phase2Prompt + "\n\n" + bss.name + "\n",
+            }).output?.ToString()?.Split('\n')?.Skip(phase2Prompt.Split('\n').Length + 3)?.FirstOrDefault()?.NullIfEmpty()
                     ?? $"I have still got one last trick!";
 
-            var prompt2P2 = String.Join("\n\n", new string[]
+            var effectPrompt = String.Join("\n\n", new string[]
             {
                 "The Prospector\nG-G-GOLD! I'VE STRUCK GOLD!",
                 "The Angler\nMine now. Go fish.",
@@ -187,11 +187,11 @@ namespace DrataBex
             });
             bss.effectDialogue = Plugin.api.TryCallAPI("text-generator", new
             {
-                text = prompt2P2 + "\n\n" + bss.name + "\n",
-            }).output?.ToString()?.Split('\n')?.Skip(prompt2P2.Split('\n').Length + 3)?.FirstOrDefault()?.NullIfEmpty()
+                text = effectPrompt + "\n\n" + bss.name + "\n",
+            }).output?.ToString()?.Split('\n')?.Skip(effectPrompt.Split('\n').Length + 3)?.FirstOrDefault()?.NullIfEmpty()
                     ?? $"Now try to deal with this!";
 
-            var prompt3P2 = String.Join("\n\n", new string[]
+            var effectFailPrompt = String.Join("\n\n", new string[]
             {
                 "The Prospector\nN-NO GOLD?",
                 "The Angler\nNo fish. No hook. Bad fish.",
@@ -202,8 +202,8 @@ namespace DrataBex
             });
             bss.effectFailDialogue = Plugin.api.TryCallAPI("text-generator", new
             {
-                text = prompt3P2 + "\n\n" + bss.name + "\n",
-            }).output?.ToString()?.Split('\n')?.Skip(prompt3P2.Split('\n').Length + 3)?.FirstOrDefault()?.NullIfEmpty()
+                text = effectFailPrompt + "\n\n" + bss.name + "\n",
+            }).output?.ToString()?.Split('\n')?.Skip(effectFailPrompt.Split('\n').Length + 3)?.FirstOrDefault()?.NullIfEmpty()
                     ?? $"What? That really did nothing?";
 
             var cardPrompt = String.Join("\n\n", new string[]
@@ -413,11 +413,10 @@ namespace DrataBex
                 bss.turnsP2.Add(new List<BlueprintSaveState>(list?.Concat(listP2)?.Concat(listP3)));
             }
             bss.turnsP2.RemoveAll(x => x == null || x.Count == 0 || !x.Exists(a => a != null));
-            (string id, float volume) thatOneRandomTuple = possibleMusic[UnityEngine.Random.Range(0, possibleMusic.Count)];
-            bss.musicId = thatOneRandomTuple.id;
-            bss.musicVolume = thatOneRandomTuple.volume;
-            string thatOneRandomString = possibleScenery[UnityEngine.Random.Range(0, possibleScenery.Count)];
-            bss.sceneryId = thatOneRandomString;
+            (string id, float volume) music = possibleMusic[UnityEngine.Random.Range(0, possibleMusic.Count)];
+            bss.musicId = music.id;
+            bss.musicVolume = music.volume;
+            bss.sceneryId = possibleScenery[UnityEngine.Random.Range(0, possibleScenery.Count)];
             return bss;
         }
 
@@ -451,7 +450,7 @@ namespace DrataBex
         /// </summary>
         public static List<string> EvaluateBestFittingMove(BossSaveState bss, int power)
         {
-            List<string> f = new List<string>();
+            List<string> bestMove = new List<string>();
             var combinations = new List<List<(string name, int power)>>();
             var statistics = bss.cards.ConvertAll(x => (x.internalName, x.Power));
             foreach (var cardA in statistics)
@@ -508,9 +507,9 @@ namespace DrataBex
             // With no cards there are no combinations, and an empty move is returned.
             if (bestNamedCombinations.Count > 0)
             {
-                f = bestNamedCombinations[UnityEngine.Random.Range(0, bestNamedCombinations.Count)];
+                bestMove = bestNamedCombinations[UnityEngine.Random.Range(0, bestNamedCombinations.Count)];
             }
-            return f;
+            return bestMove;
         }
 
         /// <summary>
@@ -524,7 +523,6 @@ namespace DrataBex
                 text = txt
             });
             var www = UnityWebRequestTexture.GetTexture(r.output_url);
-            bool iscompleted = false;
             www.SendWebRequest().completed += (a) =>
             {
                 if (www.isHttpError || www.isNetworkError)
@@ -538,7 +536,6 @@ namespace DrataBex
                 }
                 // The request is disposed only after the texture has been handed to the callback.
                 www.Dispose();
-                iscompleted = true;
             };
         }
 
