@@ -53,23 +53,23 @@ namespace DrataBex
             // Keeps only turns that have at least one entry valid for this difficulty, so the
             // result has one summed power per playable turn and empty turns are dropped rather
             // than counted as zero.
-            return blueprint.turns.FindAll(x => x.Exists(a => a.maxDifficulty >= difficulty && a.minDifficulty <= difficulty)).ConvertAll(x => x.FindAll(a => a.maxDifficulty >= difficulty && a.minDifficulty <= difficulty).ConvertAll(@as =>
+            return blueprint.turns.FindAll(x => x.Exists(a => a.maxDifficulty >= difficulty && a.minDifficulty <= difficulty)).ConvertAll(x => x.FindAll(a => a.maxDifficulty >= difficulty && a.minDifficulty <= difficulty).ConvertAll(cardBlueprint =>
             {
-                float num = GetActualPower(@as.card);
+                float power = GetActualPower(cardBlueprint.card);
                 // The replacement card's power takes over once the difficulty reaches the
                 // requirement; the random-replacement blend below then starts from that value.
-                if (@as.difficultyReplace && difficulty >= @as.difficultyReq)
+                if (cardBlueprint.difficultyReplace && difficulty >= cardBlueprint.difficultyReq)
                 {
-                    num = GetActualPower(@as.replacement);
+                    power = GetActualPower(cardBlueprint.replacement);
                 }
-                if (@as.randomReplaceChance > 0 && blueprint.randomReplacementCards != null && blueprint.randomReplacementCards.Count > 0)
+                if (cardBlueprint.randomReplaceChance > 0 && blueprint.randomReplacementCards != null && blueprint.randomReplacementCards.Count > 0)
                 {
                     // Blends toward the average power of the random replacement pool by the
                     // replace chance as a percentage, e.g. power 2, pool average 6, chance 25
                     // gives Lerp(2, 6, 0.25) = 3.
-                    num = Mathf.Lerp(num, (float)blueprint.randomReplacementCards.ConvertAll(l => GetActualPower(l)).Average(), (float)@as.randomReplaceChance * 0.01f);
+                    power = Mathf.Lerp(power, (float)blueprint.randomReplacementCards.ConvertAll(l => GetActualPower(l)).Average(), cardBlueprint.randomReplaceChance * 0.01f);
                 }
-                return num;
+                return power;
             })).ConvertAll(x => x.Sum());
         }
         public static int GetActualPower(CardInfo card)
@@ -136,10 +136,10 @@ namespace DrataBex
                 CustomCoroutine.WaitOnConditionThenExecute(() => complete, delegate
                 {
                     string foldername = Path.Combine(Paths.PluginPath, modname);
-                    foreach (KeyValuePair<string, byte[]> f in files)
+                    foreach (KeyValuePair<string, byte[]> file in files)
                     {
                         if (!Directory.Exists(foldername)) Directory.CreateDirectory(foldername);
-                        string actualname = f.Key;
+                        string actualname = file.Key;
                         // Keys such as "Cards/x.jldr2" need their subfolder made before
                         // WriteAllBytes, which does not create directories.
                         if (actualname.Contains('/'))
@@ -147,7 +147,7 @@ namespace DrataBex
                             string subfolder = actualname.Substring(0, actualname.LastIndexOf('/'));
                             if (!Directory.Exists(Path.Combine(foldername, subfolder))) Directory.CreateDirectory(Path.Combine(foldername, subfolder));
                         }
-                        File.WriteAllBytes(Path.Combine(foldername, f.Key), f.Value);
+                        File.WriteAllBytes(Path.Combine(foldername, file.Key), file.Value);
                     }
                     CustomCoroutine.Instance.StartCoroutine(Singleton<TextDisplayer>.Instance.ShowThenClear("Done!", 1f, 0f));
                 });
@@ -198,17 +198,16 @@ namespace DrataBex
             name.value = newname.Replace("__", "_");
             // A blank or fully stripped name falls back to "Mod", so the files still get a folder.
             if (name.value.Length == 0) name.value = "Mod";
-            string dummyname = name;
             // The prefix is the lower-case name with separators removed, e.g. "Cool_Cards" gives
             // "coolcards". It names every generated file and the modPrefix inside them.
-            string prefix = dummyname.ToLowerInvariant().Replace("_", "").Replace(" ", "").Replace("-", "");
+            string prefix = name.value.ToLowerInvariant().Replace("_", "").Replace(" ", "").Replace("-", "");
 
             List<WaitUntil> waiting = new List<WaitUntil>();
             List<string> occupiedInternalNames = new List<string>();
             // The prompt holds five example cards, so the first five output lines are skipped as
             // the echoed prompt. Each remaining line is parsed, and its art download is queued
             // into waiting.
-            List<TXTParseInfo> txt = (((((RBG.TryCallAPI(api, "text-generator", new { text = "Addder, 2 blood, 1/1, Touch of Death\nOpossum, 2 bones, 1/1\nStoat, 1 blood, 1/3\nElk, 2 blood, 2/4, Sprinter\nTurkey Vulture, 8 bones, 3/3, Airborne\n" })).output.ToString()).Split('\n')).Skip<string>(5)).ToList().ConvertAll(x => { TXTParseInfo parse = TXTParse(x, prefix, occupiedInternalNames, out WaitUntil wait); waiting.Add(wait); return parse; }));
+            List<TXTParseInfo> txt = RBG.TryCallAPI(api, "text-generator", new { text = "Addder, 2 blood, 1/1, Touch of Death\nOpossum, 2 bones, 1/1\nStoat, 1 blood, 1/3\nElk, 2 blood, 2/4, Sprinter\nTurkey Vulture, 8 bones, 3/3, Airborne\n" }).output.ToString().Split('\n').Skip(5).ToList().ConvertAll(x => { TXTParseInfo parse = TXTParse(x, prefix, occupiedInternalNames, out WaitUntil wait); waiting.Add(wait); return parse; });
             // All card art downloads must finish before the cards are built and their textures
             // encoded below.
             foreach (WaitUntil w in waiting) yield return w;
@@ -247,15 +246,15 @@ namespace DrataBex
                     Texture2D texture = DownloadHandlerTexture.GetContent(www);
                     Texture2D resized = Resize(texture, 256, 256);
                     result.Add("icon.png", resized.EncodeToPNG());
-                    Texture2D resized2 = Resize(texture, 43, 58);
+                    Texture2D packArt = Resize(texture, 43, 58);
                     Texture2D packTexture = TextureHelper.GetImageAsTexture("default.png", Assembly.GetExecutingAssembly());
                     // The resized art is copied into a 43x58 window of the default pack image,
                     // starting one pixel in from (2, 10), so its corner lands at (1, 9).
                     int xpos = 2;
                     int ypos = 10;
-                    for (int i = xpos - 1; i < xpos - 1 + (resized2.width); i++)
-                        for (int j = ypos - 1; j < ypos - 1 + (resized2.height); j++)
-                            packTexture.SetPixel(i, j, resized2.GetPixel(i - xpos + 1, j - ypos + 1));
+                    for (int i = xpos - 1; i < xpos - 1 + packArt.width; i++)
+                        for (int j = ypos - 1; j < ypos - 1 + packArt.height; j++)
+                            packTexture.SetPixel(i, j, packArt.GetPixel(i - xpos + 1, j - ypos + 1));
                     packTexture.Apply();
                     result.Add(prefix + "_pack.png", packTexture.EncodeToPNG());
                 }
@@ -287,7 +286,7 @@ namespace DrataBex
             // The line after the echoed examples is taken as the generated name, and only its
             // first three underscore-separated words are kept. The skip count always uses the
             // card-mod example list, whatever list is passed in.
-            return string.Join("_", ((((RBG.TryCallAPI(api, "text-generator", new { text = string.Join("\n", examplenames) + "\n" })).output.ToString()).Split('\n')).Skip(examplenames_cardmod.Count).FirstOrDefault() ?? "Mod").Replace(" ", "_").Replace("-", "_").Replace("*", "").Replace("-", "").Replace(":", "").Replace("?", "").Replace("/", "").Replace("\\", "").Replace("\"", "").Replace("<", "").Replace("|", "").Replace("'","").Split('_').Take(3));
+            return string.Join("_", (RBG.TryCallAPI(api, "text-generator", new { text = string.Join("\n", examplenames) + "\n" }).output.ToString().Split('\n').Skip(examplenames_cardmod.Count).FirstOrDefault() ?? "Mod").Replace(" ", "_").Replace("-", "_").Replace("*", "").Replace("-", "").Replace(":", "").Replace("?", "").Replace("/", "").Replace("\\", "").Replace("\"", "").Replace("<", "").Replace("|", "").Replace("'","").Split('_').Take(3));
         }
 
         public static string GenerateDescription(List<string> examplenames, string name)
@@ -295,7 +294,7 @@ namespace DrataBex
             string input = string.Join("\n", examplenames) + "\n\n" + name + "\n";
             // Skips as many output lines as the prompt had, leaving the first new line as the
             // description; "Cool mod." is used if the output is too short.
-            return (((RBG.TryCallAPI(api, "text-generator", new { text = input })).output.ToString()).Split('\n')).Skip(input.Split('\n').Length - 1).FirstOrDefault() ?? "Cool mod.";
+            return RBG.TryCallAPI(api, "text-generator", new { text = input }).output.ToString().Split('\n').Skip(input.Split('\n').Length - 1).FirstOrDefault() ?? "Cool mod.";
         }
 
         public enum ModType
@@ -357,7 +356,7 @@ namespace DrataBex
                 // Strips characters that are not allowed in file names, because the internal name
                 // becomes part of the card and artwork file names.
                 string iname = name.Replace(" ", "").Replace("*", "").Replace("-", "").Replace(":", "").Replace("?", "").Replace("/", "").Replace("\\", "").Replace("\"", "").Replace("<", "").Replace(">", "").Replace("|", "");
-                string iname2 = iname;
+                string baseInternalName = iname;
                 // Duplicate names get a number on the end, e.g. "Wolf", "Wolf1", "Wolf2", so no
                 // two card files collide.
                 if (occupiedInternalNames.Contains(iname))
@@ -366,7 +365,7 @@ namespace DrataBex
                     while (occupiedInternalNames.Contains(iname))
                     {
                         k++;
-                        iname = iname2 + k.ToString();
+                        iname = baseInternalName + k.ToString();
                     }
                 }
                 occupiedInternalNames.Add(iname);
