@@ -33,24 +33,25 @@ namespace DrataBex
                 CardSlot randomSlot = playerSlots[SeededRandom.Range(0, playerSlots.Count, seed++)];
                 // Removing the first target keeps the second shot off the same slot.
                 playerSlots.Remove(randomSlot);
-                GameObject canonBallAnim = UnityEngine.Object.Instantiate(ResourceBank.Get<GameObject>("Prefabs/Cards/SpecificCardModels/CannonBallAnim"));
-                canonBallAnim.transform.position = randomSlot.transform.position;
-                UnityEngine.Object.Destroy(canonBallAnim, 1f);
+                GameObject cannonBallAnim = UnityEngine.Object.Instantiate(ResourceBank.Get<GameObject>("Prefabs/Cards/SpecificCardModels/CannonBallAnim"));
+                cannonBallAnim.transform.position = randomSlot.transform.position;
+                UnityEngine.Object.Destroy(cannonBallAnim, 1f);
                 // Delay lines the thump and sound up with the cannonball animation.
                 yield return new WaitForSeconds(0.1666f);
                 Singleton<TableVisualEffectsManager>.Instance.ThumpTable(0.4f);
-                AudioController.Instance.PlaySound3D("metal_object_hit#1", MixerGroup.TableObjectsSFX, canonBallAnim.transform.position, 1f, 0f, new AudioParams.Pitch(AudioParams.Pitch.Variation.None), null, null, null, false);
+                AudioController.Instance.PlaySound3D("metal_object_hit#1", MixerGroup.TableObjectsSFX, cannonBallAnim.transform.position, 1f, 0f, new AudioParams.Pitch(AudioParams.Pitch.Variation.None), null, null, null, false);
                 yield return randomSlot.Card.TakeDamage(10, null);
                 if (playerSlots.Count > 0)
                 {
                     // seed was post-incremented above, so this pick uses a different roll than the
                     // first.
-                    CardSlot randomSlot2 = playerSlots[SeededRandom.Range(0, playerSlots.Count, seed++)];GameObject canonBallAnim2 = UnityEngine.Object.Instantiate(ResourceBank.Get<GameObject>("Prefabs/Cards/SpecificCardModels/CannonBallAnim"));
-                    canonBallAnim2.transform.position = randomSlot2.transform.position;
-                    UnityEngine.Object.Destroy(canonBallAnim2, 1f);
+                    CardSlot randomSlot2 = playerSlots[SeededRandom.Range(0, playerSlots.Count, seed++)];
+                    GameObject cannonBallAnim2 = UnityEngine.Object.Instantiate(ResourceBank.Get<GameObject>("Prefabs/Cards/SpecificCardModels/CannonBallAnim"));
+                    cannonBallAnim2.transform.position = randomSlot2.transform.position;
+                    UnityEngine.Object.Destroy(cannonBallAnim2, 1f);
                     yield return new WaitForSeconds(0.1666f);
                     Singleton<TableVisualEffectsManager>.Instance.ThumpTable(0.4f);
-                    AudioController.Instance.PlaySound3D("metal_object_hit#1", MixerGroup.TableObjectsSFX, canonBallAnim2.transform.position, 1f, 0f, new AudioParams.Pitch(AudioParams.Pitch.Variation.None), null, null, null, false);
+                    AudioController.Instance.PlaySound3D("metal_object_hit#1", MixerGroup.TableObjectsSFX, cannonBallAnim2.transform.position, 1f, 0f, new AudioParams.Pitch(AudioParams.Pitch.Variation.None), null, null, null, false);
                     // Reads Card again; if the card died, this slot can be null.
                     yield return randomSlot2.Card.TakeDamage(10, null);
                 }

@@ -60,7 +60,7 @@ namespace DrataBex
             Singleton<ViewManager>.Instance.SwitchToView(View.Board, false, true);
             
             // Example: slot index 1 gives an x offset of (3-1)*-1.4 = -2.8.
-            Vector3 offset = new Vector3((float)(3 - slot.Index) * -1.4f, 0f, slot.IsPlayerSlot ? 0f : 2f);
+            Vector3 offset = new Vector3((3 - slot.Index) * -1.4f, 0f, slot.IsPlayerSlot ? 0f : 2f);
             LeshyAnimationController.Instance.RightArm.OffsetPosition(offset, 0.2f);
             yield return new WaitForSeconds(0.25f);
             AudioController.Instance.PlaySound3D("metal_object_hit#1", MixerGroup.TableObjectsSFX, slot.transform.position, 1f, 0f, new AudioParams.Pitch(AudioParams.Pitch.Variation.Default), null, null, null, false);

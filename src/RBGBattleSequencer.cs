@@ -116,13 +116,13 @@ namespace DrataBex
             SpriteRenderer sprite = gameObject.AddComponent<SpriteRenderer>();
             // The 1x1 texture stays in place when the file is missing or unreadable, because the
             // exception is swallowed and the sprite is still built.
-            Texture2D tex2 = new(1, 1, TextureFormat.ARGB32, false);
+            Texture2D maskTexture = new(1, 1, TextureFormat.ARGB32, false);
             try
             {
-                tex2.LoadImage(System.IO.File.ReadAllBytes(System.IO.Path.Combine(BepInEx.Paths.GameRootPath, $"bossmask_{SaveState.textureSuffix}.png")));
+                maskTexture.LoadImage(System.IO.File.ReadAllBytes(System.IO.Path.Combine(BepInEx.Paths.GameRootPath, $"bossmask_{SaveState.textureSuffix}.png")));
             }
             catch {}
-            sprite.sprite = Sprite.Create(tex2, new(0.0f, 0.0f, tex2.width, tex2.height), new(0.5f, 0.5f));
+            sprite.sprite = Sprite.Create(maskTexture, new(0.0f, 0.0f, maskTexture.width, maskTexture.height), new(0.5f, 0.5f));
             // Borrows the material of an existing Leshy mask so the custom texture renders like
             // the game's own masks.
             sprite.material = UnityEngine.Object.Instantiate(ResourceBank.Get<GameObject>("Prefabs/Opponents/Leshy/Masks/MaskProspector").GetComponentInChildren<Renderer>().material);
@@ -192,12 +192,12 @@ namespace DrataBex
                 }))
             };
             // Without battle node data the plan is built at difficulty 0.
-            int num = 0;
+            int difficulty = 0;
             if (TurnManager.Instance.BattleNodeData != null)
             {
-                num = TurnManager.Instance.BattleNodeData.difficulty + RunState.Run.DifficultyModifier;
+                difficulty = TurnManager.Instance.BattleNodeData.difficulty + RunState.Run.DifficultyModifier;
             }
-            List<List<CardInfo>> plan = EncounterBuilder.BuildOpponentTurnPlan(base.Blueprint, num, false);
+            List<List<CardInfo>> plan = EncounterBuilder.BuildOpponentTurnPlan(base.Blueprint, difficulty, false);
             // Replaces the remaining turn plan with the phase two waves before queuing their first
             // cards.
             base.ReplaceAndAppendTurnPlan(plan);
